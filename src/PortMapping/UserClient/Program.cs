@@ -2,6 +2,7 @@ using Velbelix.RemoteDsk.ClientService;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 
 namespace Velbelix.PortMapping.UserClient;
