@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using Velbelix.PortMapping.Shared;
 
 namespace Velbelix.PortMapping.UserClient.Tests;
