@@ -2,8 +2,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using VelbelixLanguage = Velbelix.PortMapping.Shared.UiLanguage;
-using VelbelixLocalization = Velbelix.PortMapping.Shared.UiLocalization;
+using Velbelix.PortMapping.Shared;
 
 namespace Velbelix.RemoteDsk.UI;
 
@@ -88,7 +87,7 @@ public static class WpfLocalization
         {
             // SelectedIndex is -1 when nothing is selected; clamping to 0 falls back to the first
             // entry. The item order must match the enum's numeric values.
-            var language = (VelbelixLanguage)Math.Max(0, selector.SelectedIndex);
+            var language = (UiLanguage)Math.Max(0, selector.SelectedIndex);
             Save(language);
             Apply(window, language);
         };
@@ -98,7 +97,7 @@ public static class WpfLocalization
         return panel;
     }
 
-    private static void Apply(DependencyObject root, VelbelixLanguage language)
+    private static void Apply(DependencyObject root, UiLanguage language)
     {
         foreach (var child in LogicalTreeHelper.GetChildren(root).OfType<DependencyObject>())
             Apply(child, language);
@@ -110,20 +109,20 @@ public static class WpfLocalization
             contentControl.Tag = new LocalizationOriginal(stringContent);
 
         if (root is TextBlock block && block.Tag is LocalizationOriginal originalText)
-            block.Text = VelbelixLocalization.Translate(originalText.Value, language);
+            block.Text = UiLocalization.Translate(originalText.Value, language);
         if (root is ContentControl control && control.Tag is LocalizationOriginal originalContent)
-            control.Content = VelbelixLocalization.Translate(originalContent.Value, language);
+            control.Content = UiLocalization.Translate(originalContent.Value, language);
     }
 
-    private static VelbelixLanguage Load()
+    private static UiLanguage Load()
     {
         // A missing, unreadable or unparsable file falls back to English. Numeric text also
         // parses, so it may yield an undefined value.
-        try { return Enum.TryParse<VelbelixLanguage>(File.ReadAllText(LanguagePath), out var value) ? value : VelbelixLanguage.English; }
-        catch { return VelbelixLanguage.English; }
+        try { return Enum.TryParse<UiLanguage>(File.ReadAllText(LanguagePath), out var value) ? value : UiLanguage.English; }
+        catch { return UiLanguage.English; }
     }
 
-    private static void Save(VelbelixLanguage language)
+    private static void Save(UiLanguage language)
     {
         // The folder is created first because WriteAllText does not create missing directories.
         Directory.CreateDirectory(Path.GetDirectoryName(LanguagePath)!);
