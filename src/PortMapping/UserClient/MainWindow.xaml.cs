@@ -41,7 +41,7 @@ public partial class MainWindow : Window
             button.Content = "Служба установлена";
             // Gives the freshly started service a short moment before its status is queried; a
             // query made too early would show it as unavailable.
-            await System.Threading.Tasks.Task.Delay(700);
+            await Task.Delay(700);
             // Calls the Loaded handler directly with a throwaway event args instance; the handler
             // ignores both arguments.
             LoadServiceStatusAsync(this, new RoutedEventArgs());

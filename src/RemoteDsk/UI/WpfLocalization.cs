@@ -27,8 +27,8 @@ public static class WpfLocalization
             var overlay = new Grid();
             window.Content = null;
             overlay.Children.Add(originalContent);
-            controls.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-            controls.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+            controls.HorizontalAlignment = HorizontalAlignment.Right;
+            controls.VerticalAlignment = VerticalAlignment.Top;
             controls.Margin = new Thickness(0, 10, 14, 0);
             // A high Z-index keeps the picker drawn above the original content, which shares the
             // same grid cell.
@@ -50,14 +50,14 @@ public static class WpfLocalization
     {
         var panel = new StackPanel
         {
-            Orientation = System.Windows.Controls.Orientation.Horizontal,
-            VerticalAlignment = System.Windows.VerticalAlignment.Center
+            Orientation = Orientation.Horizontal,
+            VerticalAlignment = VerticalAlignment.Center
         };
 
         var author = new Border
         {
-            Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(14, 35, 65)),
-            BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(44, 103, 170)),
+            Background = new SolidColorBrush(Color.FromRgb(14, 35, 65)),
+            BorderBrush = new SolidColorBrush(Color.FromRgb(44, 103, 170)),
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(12),
             Padding = new Thickness(9, 5, 9, 5),
@@ -67,9 +67,9 @@ public static class WpfLocalization
             Child = new TextBlock
             {
                 Text = "🇺🇦  Зроблено в Україні",
-                Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(116, 187, 255)),
+                Foreground = new SolidColorBrush(Color.FromRgb(116, 187, 255)),
                 FontSize = 11,
-                FontWeight = System.Windows.FontWeights.SemiBold
+                FontWeight = FontWeights.SemiBold
             }
         };
         author.MouseLeftButtonUp += (_, _) =>
