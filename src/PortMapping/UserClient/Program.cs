@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System.Diagnostics;
 using System.IO;
+using System.ServiceProcess;
 using System.Windows;
 
 namespace Velbelix.PortMapping.UserClient;
@@ -70,6 +71,17 @@ public static class UnifiedClientServiceInstaller
         string directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "VELBELIX REMOTE DSK", "Client");
         Directory.CreateDirectory(directory);
         string target = Path.Combine(directory, "VELBELIX-REMOTE-DSK-Client.exe");
+        // A running service locks its executable, so it is stopped before the copy replaces it; the
+        // start below runs it again.
+        if (IsInstalled())
+        {
+            using var service = new ServiceController(ServiceName);
+            if (service.Status != ServiceControllerStatus.Stopped)
+            {
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+            }
+        }
         // The running executable copies itself to Program Files so the service does not depend on
         // where the UI was launched from.
         File.Copy(Environment.ProcessPath!, target, overwrite: true);
