@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using Velbelix.PortMapping.Shared;
 
@@ -101,17 +102,25 @@ public static class WpfLocalization
     {
         foreach (var child in LogicalTreeHelper.GetChildren(root).OfType<DependencyObject>())
             Apply(child, language);
-        // The first pass stores each text's untranslated value in Tag, so later passes always
-        // translate from that original rather than from an earlier translation.
-        if (root is TextBlock textBlock && textBlock.Tag is not LocalizationOriginal)
+        // Tag holds each text's untranslated value and the translation last written, so later passes
+        // translate from that original rather than from an earlier translation; a text changed since
+        // that pass becomes the new original.
+        if (root is TextBlock textBlock && (textBlock.Tag is not LocalizationOriginal shownText || shownText.Translated != textBlock.Text))
             textBlock.Tag = new LocalizationOriginal(textBlock.Text);
-        if (root is ContentControl { Content: string stringContent } contentControl && contentControl.Tag is not LocalizationOriginal)
+        if (root is ContentControl { Content: string stringContent } contentControl && (contentControl.Tag is not LocalizationOriginal shownContent || shownContent.Translated != stringContent))
             contentControl.Tag = new LocalizationOriginal(stringContent);
 
-        if (root is TextBlock block && block.Tag is LocalizationOriginal originalText)
+        // A data-bound text is left alone, because a local value would replace its binding.
+        if (root is TextBlock block && block.Tag is LocalizationOriginal originalText && !BindingOperations.IsDataBound(block, TextBlock.TextProperty))
+        {
             block.Text = UiLocalization.Translate(originalText.Value, language);
-        if (root is ContentControl control && control.Tag is LocalizationOriginal originalContent)
+            block.Tag = originalText with { Translated = block.Text };
+        }
+        if (root is ContentControl { Content: string } control && control.Tag is LocalizationOriginal originalContent && !BindingOperations.IsDataBound(control, ContentControl.ContentProperty))
+        {
             control.Content = UiLocalization.Translate(originalContent.Value, language);
+            control.Tag = originalContent with { Translated = (string)control.Content };
+        }
     }
 
     private static UiLanguage Load()
@@ -129,5 +138,5 @@ public static class WpfLocalization
         File.WriteAllText(LanguagePath, language.ToString());
     }
 
-    private sealed record LocalizationOriginal(string Value);
+    private sealed record LocalizationOriginal(string Value, string? Translated = null);
 }
